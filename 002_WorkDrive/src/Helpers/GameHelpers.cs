@@ -1,0 +1,9 @@
+namespace WorkDrive.Helpers
+{
+	internal class GameHelpers : LibCommon.Helpers.GameHelpers
+	{
+		public GameHelpers()
+		{
+		}
+	}
+}
