@@ -195,6 +195,14 @@ namespace LibCommon.Helpers
             }
         }
 
+        public bool Encrypted
+        {
+            get
+            {
+                return _encrypted;
+            }
+        }
+
         public Type AddonType
         {
             get
@@ -348,7 +356,7 @@ namespace LibCommon.Helpers
                 return Type.MissionPbo;
             }
 
-            string folderName = _filePath.ToFileInfo().DirectoryName;
+            string folderName = _filePath.ToFileInfo().Directory?.Name;
 
             if (folderName != null && folderName.Clean() == @"dta")
             {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 
-namespace WorkDrive.Extension_methods
+namespace LibCommon.Extension_methods
 {
   /// <summary>
   ///   Utitlities for peforming common ( enum ) tasks

@@ -8,8 +8,15 @@ using System.Text;
 
 using WorkDrive.Modules;
 
-namespace WorkDrive.Extension_methods
+namespace LibCommon.Extension_methods
 {
+  internal static class FileSystem
+  {
+  internal static string[] GetFiles(string path, string searchPattern, SearchOption searchOption)
+  {
+    return Directory.GetFiles(path, searchPattern, searchOption);
+  }
+
   internal static class FileSys
   {
     // 1MB
@@ -377,5 +384,6 @@ namespace WorkDrive.Extension_methods
 
       return fileVersion;
     }
+  }
   }
 }

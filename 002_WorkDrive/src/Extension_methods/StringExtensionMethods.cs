@@ -5,7 +5,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Windows.Forms;
 
-namespace WorkDrive.Extension_methods
+namespace LibCommon.Extension_methods
 {
   /// <summary>
   /// Extension methods
@@ -269,6 +269,14 @@ namespace WorkDrive.Extension_methods
     public static bool IsValidFile(this string path)
     {
       return path.IsFile();
+    }
+
+    /// <summary>
+    /// Tests if the folder holds a game: its dta and Addons folders
+    /// </summary>
+    public static bool IsGameDirectory(this string path, LibCommon.Helpers.GameHelpers.Game game)
+    {
+      return Path.Combine(path, "dta").IsDirectory() && Path.Combine(path, "Addons").IsDirectory();
     }
 
     /// <summary>

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using LibCommon;
 using LibCommon.Extension_methods;
 using LibCommon.Helpers;
-using WorkDrive.Tools;
+using static WorkDrive.Modules.Tools;
 
 namespace WorkDrive.Modules
 {
@@ -165,7 +165,7 @@ namespace WorkDrive.Modules
 
 			if (SingleArchive.IsNullOrEmpty())
 			{
-				if (((Config.PopulateSkipDataDubbings && pbo.AddonType == PBO.Type.GameDataDubbing) || (Config.PopulateSkipDataTerrainLayers && pbo.AddonType == PBO.Type.GameDataTerrainLayer)))
+				if (((Config.PopulateSkipDataDubbings && pbo.AddonType == PBO.Type.Dubbing) || (Config.PopulateSkipDataTerrainLayers && pbo.AddonType == PBO.Type.MapDataLayers)))
 				{
 					Logger.Log.InfoFormat("Skipped {0} (AddonType: {1})", pbo.FileName, pbo.AddonType);
 					_skippedAddons.Add(pbo.FileName);
@@ -180,7 +180,7 @@ namespace WorkDrive.Modules
 			}
 
 			FileInfo propertyFile = null;
-			string src = File.Exists(string.Format("{0}\\{1}.txt", pbo.AddonType == PBO.Type.GameDataEnf ? "" : _target, pbo.FileName)) ? string.Format("{0}\\{1}.txt",  pbo.AddonType == PBO.Type.GameDataEnf ? "" : _target, pbo.FileName) : string.Format("{0}\\{1}.txt", Config.PopulateTarget, pbo.Prefix);
+			string src = File.Exists(string.Format("{0}\\{1}.txt", pbo.AddonType == PBO.Type.EnfusionCore ? "" : _target, pbo.FileName)) ? string.Format("{0}\\{1}.txt",  pbo.AddonType == PBO.Type.EnfusionCore ? "" : _target, pbo.FileName) : string.Format("{0}\\{1}.txt", Config.PopulateTarget, pbo.Prefix);
 			if (File.Exists(src))
 				propertyFile = new FileInfo(src);
 
@@ -197,9 +197,9 @@ namespace WorkDrive.Modules
 						UpToDate = false;
 				}
 
-				if (UpToDate && pbo.AddonType != PBO.Type.GameDataEnf)
+				if (UpToDate && pbo.AddonType != PBO.Type.EnfusionCore)
 				{
-					var rapPropFilePath = File.Exists(string.Format("{0}\\{1}\\rap.txt", Config.PopulateTarget, pbo.Prefix)) ? string.Format("{0}\\{1}\\rap.txt", Config.PopulateTarget, pbo.Prefix) : string.Format("{0}\\{1}\\rap.txt", pbo.AddonType == PBO.Type.GameDataEnf ? "" : _target, pbo.FileName);
+					var rapPropFilePath = File.Exists(string.Format("{0}\\{1}\\rap.txt", Config.PopulateTarget, pbo.Prefix)) ? string.Format("{0}\\{1}\\rap.txt", Config.PopulateTarget, pbo.Prefix) : string.Format("{0}\\{1}\\rap.txt", pbo.AddonType == PBO.Type.EnfusionCore ? "" : _target, pbo.FileName);
 					if (File.Exists(rapPropFilePath) && PBO.ParsePropertyFile(rapPropFilePath)[2] == pbo.Version)
 					{
 						Logger.Log.InfoFormat("{0} - Data seems to be up to date (vers. {1})", pbo.FileName, pbo.Version);
@@ -211,7 +211,7 @@ namespace WorkDrive.Modules
 			}
 			Logger.Log.InfoFormat("Unpacking {0} To {1} [WIP]", path, Config.PopulateTarget);
 			ret += BankRev.Extract(Config.PopulateTarget, path, true, true, "", true);
-			if (pbo.AddonType != PBO.Type.GameDataEnf)
+			if (pbo.AddonType != PBO.Type.EnfusionCore)
 			{
 				try
 				{

@@ -75,10 +75,10 @@ namespace WorkDrive.Modules
 			}
 			var target = new DirectoryInfo(Config.WorkDirPath);
 
-			if (new DirectoryInfo(Config.ToolsPath) == target)
+			if (new DirectoryInfo(Config.ToolsPath).FullName == target.FullName)
 				Logger.Log.WarnFormat("Work drive target is the Tools directory: {0}", Config.ToolsPath);
 
-			return source == target;
+			return source.FullName == target.FullName;
 		}
 
 		internal static bool Ismounted()
@@ -122,7 +122,7 @@ namespace WorkDrive.Modules
 			catch
 			{
 				Logger.Log.InfoFormat("Failed to determine the current source directory of {0}", Config.WorkDriveLetter);
-				return Config.WorkDirPath;
+				return Config.Undefined;
 			}
 		}
 

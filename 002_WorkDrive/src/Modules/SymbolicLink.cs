@@ -66,7 +66,7 @@ namespace WorkDrive.Modules
 
 		internal static bool Delete()
 		{
-			if (!WindowsHelpers.IsRunAsAdmin() && !Program.HasParent)
+			if (!Windows.IsRunAsAdmin() && !Program.HasParent)
 			{
 				Program.NewInstance(new []{"/unlinkFolders"}, true, false, true, true);
 				return true;
@@ -117,7 +117,7 @@ namespace WorkDrive.Modules
 
 		internal static bool Do()
 		{
-			if (!WindowsHelpers.IsRunAsAdmin() && !Program.HasParent)
+			if (!Windows.IsRunAsAdmin() && !Program.HasParent)
 			{
 				Program.NewInstance(new []{"/linkFolders"}, true, false, true, true);
 				return true;
