@@ -47,7 +47,7 @@ public static class MethodHelpers
       {
         parameterName += thing.Name;
         parameterName += thing.ParameterType.ToString();
-        parameterName += thing.DefaultValue.ToString();
+        parameterName += thing.DefaultValue?.ToString();
       }
 
       return parameterName;

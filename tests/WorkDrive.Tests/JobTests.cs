@@ -115,6 +115,18 @@ public class JobTests
             Assert.True(File.Exists(sandbox.Path_("work/dz/dubbing_radio/data/readme.txt")));
             Assert.False(Directory.Exists(sandbox.Path_("work/dz/data")));
         }
+        // A tool that writes more to its error stream than a pipe holds.
+        var tools = Path.Combine(Path.GetTempPath(), "wd" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(tools + "/bin/PboUtils");
+        File.WriteAllText(tools + "/bin/PboUtils/BankRev.exe", "#!/bin/sh\nyes 'BankRev warning' | head -n 10000 >&2\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + tools + "/bin/PboUtils/BankRev.exe").WaitForExit();
+        using (var sandbox = new Sandbox(new Dictionary<string, string> { { "ToolsPath", tools } }))
+        {
+            Sandbox.WritePbo(sandbox.Path_("game/Addons/data.pbo"), "dz\\data", "1.0", new Dictionary<string, byte[]>());
+            Assert.Equal(0, sandbox.Run(out var output, "/extractArchive", sandbox.Path_("game/Addons/data.pbo")));
+            Assert.Contains("ERROR BankRev warning", output);
+        }
+        Directory.Delete(tools, true);
     }
 
     [Fact]

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Text;
+using LibCommon.Extension_methods;
 using LibCommon.Helpers;
 using Microsoft.OneCode.Utilities;
 using Microsoft.Win32;
@@ -134,6 +136,30 @@ public class LibraryTests
         Assert.Equal(root + "/mod", dta.Path);
         Assert.Equal("mod", dta.ModName);
         Assert.Single(dta.Content);
+        var plain = new ModDir(Directory.CreateDirectory(root + "/plain").FullName, true);
+        Assert.False(plain.IsValid);
+        Assert.Empty(plain.Content);
+        Directory.Delete(root, true);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static string[] ParametersOf(string path = null)
+    {
+        return new[] { LibCommon.Helpers.MethodHelpers.GetCurrentParameters(1), global::MethodHelpers.GetCurrentParameters(1) };
+    }
+
+    [Fact]
+    public void HelpersAnswerForMissingPathsNullDefaultsEnumNamesAndFailedCopies()
+    {
+        Assert.False("/missing/folder".ToDirectoryInfo().Exists);
+        Assert.False("/missing/file.txt".ToFileInfo().Exists);
+        Assert.Equal(new[] { "pathSystem.String", "pathSystem.String" }, ParametersOf());
+        Assert.Equal(new[] { "Arma3" }, EnumHelpers.GetNames<GameHelpers.Game>());
+        var root = TempFolder();
+        File.WriteAllText(root + "/a.txt", "new");
+        File.WriteAllText(root + "/b.txt", "old");
+        using (new FileStream(root + "/b.txt", FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.False(FileSystem.FileSys.FileCopy(root + "/a.txt", root + "/b.txt"));
         Directory.Delete(root, true);
     }
 

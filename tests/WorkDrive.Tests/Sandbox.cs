@@ -21,7 +21,8 @@ internal sealed class Sandbox : IDisposable
         Directory.CreateDirectory(Path.Combine(Root, "dosdevices"));
         foreach (var file in Directory.GetFiles(BuildDirectory))
             File.Copy(file, Path.Combine(Root, Path.GetFileName(file)));
-        settings["ToolsPath"] = Path.Combine(BuildDirectory, "tools");
+        if (!settings.ContainsKey("ToolsPath"))
+            settings["ToolsPath"] = Path.Combine(BuildDirectory, "tools");
         var config = XDocument.Load(Path.Combine(BuildDirectory, "WorkDrive.exe.config"));
         foreach (var add in config.Descendants("appSettings").Elements("add"))
             if (settings.ContainsKey((string)add.Attribute("key")))
@@ -45,8 +46,11 @@ internal sealed class Sandbox : IDisposable
         using (var process = Process.Start(info))
         {
             var error = process.StandardError.ReadToEndAsync();
-            output = process.StandardOutput.ReadToEnd() + error.Result;
+            var standard = process.StandardOutput.ReadToEndAsync();
+            if (!process.WaitForExit(60000))
+                process.Kill();
             process.WaitForExit();
+            output = standard.Result + error.Result;
             return process.ExitCode;
         }
     }

@@ -73,7 +73,7 @@ namespace LibCommon.Helpers
             {
                 paramStr += pi.Name;
                 paramStr += pi.ParameterType.ToString();
-                paramStr += pi.DefaultValue.ToString();
+                paramStr += pi.DefaultValue?.ToString();
 
             };
 

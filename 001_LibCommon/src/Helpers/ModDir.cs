@@ -57,10 +57,10 @@ namespace LibCommon.Helpers
         private void GetContent()
         {
             // Searches AddonPath and all its subfolders, keeps names ending in .pbo, .ebo or .fpo,
-            // and sorts them by full path.
+            // and sorts them by full path; a missing AddonPath gives no content.
             Content =
                 new List<string>(
-                    Directory.GetFiles(AddonPath.Clean(), "*.*", SearchOption.AllDirectories)
+                    (AddonPath.Clean().IsDirectory() ? Directory.GetFiles(AddonPath.Clean(), "*.*", SearchOption.AllDirectories) : new string[0])
                         .Where(p => p.EndsWith(".pbo") || p.EndsWith(".ebo") || p.EndsWith(".fpo"))
                         .OrderBy(p => p));
 

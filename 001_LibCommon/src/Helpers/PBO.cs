@@ -246,12 +246,21 @@ namespace LibCommon.Helpers
 
             _fileName = Path.GetFileNameWithoutExtension(_filePath);
 
-            // The reader and stream stay open after construction; Dispose closes them.
+            // The reader and stream stay open after construction; Dispose closes them, and so
+            // does a read that fails here before the exception goes on to the caller.
             _stream = File.OpenRead(_filePath);
             _br = new BinaryReader(_stream);
 
-            Load();
-            LoadProperties();
+            try
+            {
+                Load();
+                LoadProperties();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
             _addonType = GetAddonType();
 
             // Mission archives and encrypted ones are excluded from the entry walk.

@@ -31,7 +31,7 @@ namespace LibCommon.Helpers
 
             Console.WriteLine(@"SteamCmd is missing, downloading...");
 
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             // DownloadFile blocks until done and throws on network or write errors, so the
             // existence check below only covers the file not appearing.
             client.DownloadFile(new Uri(@"https://steamcdn-a.akamaihd.net/client/installer/steamcmd.zip"), _tempZip);
@@ -46,7 +46,7 @@ namespace LibCommon.Helpers
             // The 7-Zip arguments mean: x extracts with paths, -aoa overwrites existing files
             // without asking, and -o sends output to the install folder. The relative zip name
             // resolves against WorkingDirectory.
-            Process extractZip = new Process
+            using Process extractZip = new Process
                                  {
                                      StartInfo =
                                      {
@@ -78,7 +78,7 @@ namespace LibCommon.Helpers
 
             // Runs the client once with an anonymous login followed by quit, started from the
             // install folder, and waits for it to end before reporting success.
-            Process p = new Process { StartInfo = { UseShellExecute = false, WorkingDirectory = _installDir, FileName = "SteamCmd.exe", Arguments = @"+login anonymous +quit" } };
+            using Process p = new Process { StartInfo = { UseShellExecute = false, WorkingDirectory = _installDir, FileName = Path.Combine(_installDir, "SteamCmd.exe"), Arguments = @"+login anonymous +quit" } };
             p.Start();
             p.WaitForExit();
 

@@ -45,7 +45,7 @@ namespace LibCommon.Helpers
             {
                 // Opens the key writable; a missing key ends the call silently instead of creating
                 // it.
-                var key = Registry.CurrentUser.OpenSubKey(RunKeyPath, true);
+                using var key = Registry.CurrentUser.OpenSubKey(RunKeyPath, true);
 
                 if (key == null)
                 {
@@ -74,7 +74,7 @@ namespace LibCommon.Helpers
 
             try
             {
-                var key = Registry.CurrentUser.OpenSubKey(RunKeyPath, true);
+                using var key = Registry.CurrentUser.OpenSubKey(RunKeyPath, true);
 
                 // Passing false means a value that disappeared in the meantime raises no
                 // exception.
@@ -106,6 +106,7 @@ namespace LibCommon.Helpers
             }
 
             var value = key.GetValue(name);
+            key.Close();
 
             if (value != null)
             {

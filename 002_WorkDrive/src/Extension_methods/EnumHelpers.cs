@@ -64,9 +64,9 @@ namespace LibCommon.Extension_methods
     /// <returns>
     ///   list of member names
     /// </returns>
-    public static IEnumerable<T> GetNames<T>()
+    public static IEnumerable<string> GetNames<T>()
     {
-      return Enum.GetNames(typeof(T)).Cast<T>();
+      return Enum.GetNames(typeof(T));
     }
   }
 }

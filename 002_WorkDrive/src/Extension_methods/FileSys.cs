@@ -156,7 +156,7 @@ namespace LibCommon.Extension_methods
         Logger.Log.WarnFormat("Copy failed, old version of {0} has been kept", destination);
       }
 
-      return File.Exists(destination);
+      return !copyAborted && File.Exists(destination);
     }
 
     internal static bool ExtractZip(string source, string destination)
@@ -219,12 +219,12 @@ namespace LibCommon.Extension_methods
       byte[] hashbytes;
       using (var bs = new BufferedStream(File.OpenRead(fileName), bufferSize))
       {
-        var sha256 = new SHA256Managed();
+        using var sha256 = new SHA256Managed();
 
         hashbytes = sha256.ComputeHash(bs);
       }
 
-      return formatted ? FormatHash(hashbytes) : hashbytes.ToString();
+      return formatted ? FormatHash(hashbytes) : BitConverter.ToString(hashbytes);
     }
 
     internal static string GetMD5(string fileName, bool formatted = true)
@@ -235,7 +235,7 @@ namespace LibCommon.Extension_methods
       {
         using (var stream = File.Open(fileName, FileMode.Open, FileAccess.Read))
         {
-          var md5 = MD5.Create();
+          using var md5 = MD5.Create();
           hashbytes = md5.ComputeHash(stream);
         }
       }
@@ -244,7 +244,7 @@ namespace LibCommon.Extension_methods
         // Source: http://stackoverflow.com/questions/7515512/md5-checksum-of-a-directory
         var fileNames = Directory.GetFiles(fileName, "*.*", SearchOption.AllDirectories).OrderBy(p => p).ToList();
 
-        var md5 = MD5.Create();
+        using var md5 = MD5.Create();
 
         for (var i = 0; i < fileNames.Count; i++)
         {
@@ -269,7 +269,7 @@ namespace LibCommon.Extension_methods
         }
       }
 
-      return formatted ? FormatHash(hashbytes) : hashbytes.ToString();
+      return formatted ? FormatHash(hashbytes) : BitConverter.ToString(hashbytes);
     }
 
     /// <summary>

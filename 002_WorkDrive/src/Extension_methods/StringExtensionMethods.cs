@@ -194,7 +194,7 @@ namespace LibCommon.Extension_methods
     {
       try
       {
-        return value.IsFile() ? new FileInfo(value) : new FileInfo("");
+        return new FileInfo(value);
       }
       catch (Exception e)
       {
@@ -210,7 +210,7 @@ namespace LibCommon.Extension_methods
     /// <param name="value">The value.</param>
     public static DirectoryInfo ToDirectoryInfo(this string value)
     {
-      return value.IsDirectory() ? new DirectoryInfo(value) : new DirectoryInfo("");
+      return new DirectoryInfo(value);
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace WorkDrive.Modules {
                 UseShellExecute = !redirectStdOut,
                 CreateNoWindow = redirectStdOut
             };
-            var toolProc = new Process { StartInfo = info , EnableRaisingEvents = true};
+            using var toolProc = new Process { StartInfo = info , EnableRaisingEvents = true};
             if (redirectStdOut)
             {
                 toolProc.OutputDataReceived += (sender, e) =>
@@ -43,7 +43,7 @@ namespace WorkDrive.Modules {
 
                 toolProc.ErrorDataReceived += (sender, e) =>
                 {
-                    Logger.Log.ErrorFormat("{0}", e.Data);
+                    if (!e.Data.IsNullOrEmpty()) Logger.Log.ErrorFormat("{0}", e.Data);
                 };
             }
 
@@ -59,6 +59,7 @@ namespace WorkDrive.Modules {
                 if (redirectStdOut)
                 {
                     toolProc.BeginOutputReadLine();
+                    toolProc.BeginErrorReadLine();
                 }
             }
             catch (Exception e)
@@ -80,6 +81,7 @@ namespace WorkDrive.Modules {
             if (redirectStdOut)
             {
                 toolProc.CancelOutputRead();
+                toolProc.CancelErrorRead();
             }
 
 
