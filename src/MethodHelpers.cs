@@ -41,16 +41,16 @@ public static class MethodHelpers
       var st = new StackTrace();
       var sf = st.GetFrame(index);
   
-      var parameterName = "";
+      var parameters = "";
 
-      foreach (var thing in sf.GetMethod().GetParameters())
+      foreach (var parameter in sf.GetMethod().GetParameters())
       {
-        parameterName += thing.Name;
-        parameterName += thing.ParameterType.ToString();
-        parameterName += thing.DefaultValue?.ToString();
+        parameters += parameter.Name;
+        parameters += parameter.ParameterType.ToString();
+        parameters += parameter.DefaultValue?.ToString();
       }
 
-      return parameterName;
+      return parameters;
     }
     catch
     {

@@ -296,14 +296,14 @@ namespace LibCommon.Helpers
             // Seeded with a non-zero character so that a single NUL at the very start doesn't end
             // the loop; it stops only at two NULs in a row.
             char previousChar = ';';
-            string tmp = "";
+            string propertyBlock = "";
 
             while (true)
             {
                 // Reads characters, not bytes, so the reader's text decoding decides how many
                 // bytes each step consumes.
                 char curChar = _br.ReadChar();
-                tmp = tmp + curChar;
+                propertyBlock = propertyBlock + curChar;
 
                 // Check for the possibility that the 0 came from a read error
                 if (previousChar == 0 && curChar == 0)
@@ -314,7 +314,7 @@ namespace LibCommon.Helpers
                 previousChar = curChar;
             }
 
-            string test = tmp;
+            string test = propertyBlock;
             // Splitting on NUL gives alternating keys and values, and each recognised key takes
             // the next element as its value by advancing x. Example: the block prefix NUL a\mymod
             // NUL version NUL 2 NUL NUL gives prefix a\mymod and version 2, and the trailing empty
@@ -399,9 +399,9 @@ namespace LibCommon.Helpers
                         return Type.Any;
                     }
 
-                    var g = reg.Match(fileName);
+                    var match = reg.Match(fileName);
 
-                    if (g.Success)
+                    if (match.Success)
                     {
                         return (Type)potentialType;
                     }

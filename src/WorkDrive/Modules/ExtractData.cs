@@ -61,19 +61,19 @@ namespace WorkDrive.Modules
 			else
 				Logger.Log.Info("Check if the target has SVN data skipped.");
 					
-			string[][] _modDir;
+			string[][] modDirs;
 			if (Program.ExtractEnfData && !Program.ExtractGameData)
-				_modDir = new string[][]{new string[] { string.Format("{0}\\dta\\", Config.PopulateSource), string.Format("{0}", Config.PopulateTarget), "", false.ToString() }};
+				modDirs = new string[][]{new string[] { string.Format("{0}\\dta\\", Config.PopulateSource), string.Format("{0}", Config.PopulateTarget), "", false.ToString() }};
 			else
-				_modDir = GetModDirList();
+				modDirs = GetModDirList();
 
 			if (!Program.RefreshpGameData && !Program.NoWarnings)
 				Program.UserCancel = !Program.UserAnswer("Work Drive will extract the " + (Program.ExtractEnfData ? "Enfusion" : "Game") + " data with the following parameters:",
 				                                         new[]{"Game directory: " + Config.PopulateSource, "Destination: " + Config.PopulateTarget}, MessageBoxIcon.Question);
 
 			Logger.Log.Info("Check for update...");
-			int x = 0;
-			foreach (string[] mod in _modDir)
+			int extracted = 0;
+			foreach (string[] mod in modDirs)
 			{
 				var modPath = new ModDir(mod[0], false);
 				Logger.Log.Info("======================================================");
@@ -105,7 +105,7 @@ namespace WorkDrive.Modules
 					if (!ExtractMod(modPath))
 						Error.Throw(Error.TYPE.GAMEDATA_EXTRACT_MOD_FAILED, modPath.ModName, 4);
 					else
-						x = 1;
+						extracted = 1;
 				}
 				Logger.Log.Info("======================================================");
 			}
@@ -131,7 +131,7 @@ namespace WorkDrive.Modules
 				Logger.Log.WarnFormat("The following PBOs were up to date: \n{0}\n", string.Join("; ", _upToDateAddons));
 			}
 
-			return x == 1;
+			return extracted == 1;
 		}
 
 		// Private Methods (4) 

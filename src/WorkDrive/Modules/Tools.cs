@@ -124,9 +124,9 @@ namespace WorkDrive.Modules {
                 }
 
 
-                var cfgCargs = new[] { "-txt", "-dst", destination.AddQuote(), source.AddQuote() };
-                if (source == destination) cfgCargs[1] = cfgCargs[2] = "";
-                var res = ToolProcess("CfgConvert.exe", Config.ToolsPath + "\\Bin\\CfgConvert", cfgCargs, false, true, true, 4000, displayOutput);
+                var cfgConvertArgs = new[] { "-txt", "-dst", destination.AddQuote(), source.AddQuote() };
+                if (source == destination) cfgConvertArgs[1] = cfgConvertArgs[2] = "";
+                var res = ToolProcess("CfgConvert.exe", Config.ToolsPath + "\\Bin\\CfgConvert", cfgConvertArgs, false, true, true, 4000, displayOutput);
 
                 if (rmSource & res == 0) File.Delete(source);
                 return res;
