@@ -134,7 +134,7 @@ namespace LibCommon.Extension_methods
         var rsa = new RSACryptoServiceProvider(cspp) { PersistKeyInCsp = true };
 
         var decryptArray = stringToDecrypt.Split(new[] { "-" }, StringSplitOptions.None);
-        var bytes = Array.ConvertAll(decryptArray, s => Convert.ToByte(byte.Parse(s, System.Globalization.NumberStyles.HexNumber)));
+        var bytes = Array.ConvertAll(decryptArray, s => byte.Parse(s, System.Globalization.NumberStyles.HexNumber));
         var decrypt = rsa.Decrypt(bytes, true);
 
         result = Encoding.UTF8.GetString(decrypt);

@@ -314,12 +314,11 @@ namespace LibCommon.Helpers
                 previousChar = curChar;
             }
 
-            string test = propertyBlock;
             // Splitting on NUL gives alternating keys and values, and each recognised key takes
             // the next element as its value by advancing x. Example: the block prefix NUL a\mymod
             // NUL version NUL 2 NUL NUL gives prefix a\mymod and version 2, and the trailing empty
             // parts match no case.
-            var splitArray = test.Split((char)0);
+            var splitArray = propertyBlock.Split('\0');
             for (var x = 0; x < splitArray.Length; x++)
             {
                 switch (splitArray[x].Clean())

@@ -173,7 +173,7 @@ namespace LibCommon.Helpers
                 // Open the primary access token of the process with TOKEN_QUERY.
                 if (!NativeMethods.OpenProcessToken(
                         Process.GetCurrentProcess().Handle,
-                        (uint)NativeConstants.TOKEN_QUERY,
+                        NativeConstants.TOKEN_QUERY,
                         out hToken))
                 {
                     // Win32Exception built with no arguments takes the last Win32 error code.

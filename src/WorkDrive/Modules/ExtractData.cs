@@ -40,7 +40,7 @@ namespace WorkDrive.Modules
 				Error.Throw(Error.TYPE.GAMEDATA_EXTRACT_INVALID_DEST);
 			}
 
-			if (Config.PopulateSource.IsGameDirectory((GameHelpers.Game.Arma3)))
+			if (Config.PopulateSource.IsGameDirectory(GameHelpers.Game.Arma3))
 				Logger.Log.Info("The Game directory is valid.");
 			else
 			{
@@ -113,10 +113,8 @@ namespace WorkDrive.Modules
 			if (_unRapThreads.Any(thread => thread.IsAlive))
 			{
 				Logger.Log.InfoFormat("Work Drive is completing some operations in the background\n{0} thread{1} remaining\n", _unRapThreadsCount, _unRapThreadsCount != 1 ? "s" : "");
-				var wait = 0;
 				while (_unRapThreadsCount != 0)
 				{
-					wait++;
 					Console.Write(".");
 					Thread.Sleep(500);
 				}
